@@ -1040,6 +1040,7 @@ public class AGHViewer : System.Windows.Forms.Form {
 			// as the game root, and resources\textures_agh is appended to it.
 			if (this.folderBrowserDialog1.SelectedPath != TempPath) {
 				this.HZPath = this.folderBrowserDialog1.SelectedPath;
+				this.textureFolderTree.Nodes.Clear();
 				TreeNode rootNode = new System.Windows.Forms.TreeNode();
 				this.PopulateTree(rootNode,this.HZPath + @"\resources\textures_agh");
 			}
