@@ -138,7 +138,7 @@ namespace AghView.Tests
         {
             viewer.SelectFolder("colors");
             viewer.SelectFiles("quad.agh");
-            typeof(Control).GetMethod("OnDoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(viewer.Files, new object[] { EventArgs.Empty });
+            Viewer.Raise(viewer.Files, "OnDoubleClick");
             byte[] tga = File.ReadAllBytes("quad.agh.Tga");
             Assert.Equal(new byte[] { 2, 0, 2, 0, 32 }, tga.Skip(12).Take(5));
             Assert.Equal(TestGame.Pixels(TestGame.Red, TestGame.Green, TestGame.Blue, TestGame.White), tga.Skip(18));
@@ -183,7 +183,7 @@ namespace AghView.Tests
             viewer.Menu("menuAbout").PerformClick();
             Assert.False(about.Visible);
             viewer.Menu("menuAbout").PerformClick();
-            viewer.Call("pictureBox1_Click", null, EventArgs.Empty);
+            Viewer.Raise(viewer.Get<PictureBox>("pictureBox1"), "OnClick");
             Assert.False(about.Visible);
         }
 

@@ -12,12 +12,12 @@ namespace AghView.Tests
     /// </summary>
     sealed class Viewer : IDisposable
     {
-        public readonly Form Form;
+        public readonly AGHViewer Form;
 
         public Viewer()
         {
-            Form = (Form)Activator.CreateInstance(typeof(AGHViewer), true);
-            Assert.True((bool)Call("InitializeGraphics"));
+            Form = (AGHViewer)Activator.CreateInstance(typeof(AGHViewer), true);
+            Assert.True(Form.InitializeGraphics());
             Form.Show();
             Application.DoEvents();
         }
@@ -25,11 +25,6 @@ namespace AghView.Tests
         public T Get<T>(string field)
         {
             return (T)typeof(AGHViewer).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
-        }
-
-        public object Call(string method, params object[] args)
-        {
-            return typeof(AGHViewer).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(Form, args);
         }
 
         public TreeView Tree { get { return Get<TreeView>("textureFolderTree"); } }
@@ -68,6 +63,14 @@ namespace AghView.Tests
                         item.Selected = true;
                     }
             Assert.Equal(names.Length, Files.SelectedItems.Count);
+        }
+
+        /// <summary>
+        /// Raises a control's event as the user's click or double-click would, e.g. "OnClick".
+        /// </summary>
+        public static void Raise(Control control, string onEvent)
+        {
+            typeof(Control).GetMethod(onEvent, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
         }
 
         public Color Pixel(int x, int y)
