@@ -22,7 +22,6 @@ namespace AghView.Tests
         {
             Directory.CreateDirectory(output);
             Environment.CurrentDirectory = output;
-            Assert.NotNull(TestGame.Game);
             viewer = new Viewer();
         }
 

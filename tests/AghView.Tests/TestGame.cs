@@ -39,11 +39,6 @@ namespace AghView.Tests
             File.WriteAllBytes(Path.Combine(textures, "damaged", "good.agh"), Bytes(7, 2, 2, null, Pixels(Red, Green, Blue, White)));
         }
 
-        public static string Textures(string game, string folder)
-        {
-            return Path.Combine(game, "resources", "textures_agh", folder);
-        }
-
         /// <summary>
         /// 32-bit pixels as the file stores them: little-endian ARGB.
         /// </summary>
