@@ -221,13 +221,13 @@ namespace Headers
 	        }
 	        else if(dwWithDDS==1)
 	        {
-		        // The embedded header is read field by field in file order, which stores width
-		        // before height.
+		        // The embedded header is read field by field in file order, which stores height
+		        // before width.
 		        ddsHeader.dwMagic=bfile.ReadInt32();
 		        ddsHeader.dwSize=bfile.ReadInt32();
 		        ddsHeader.dwFlags=bfile.ReadInt32();
-		        ddsHeader.dwWidth=bfile.ReadInt32();
 		        ddsHeader.dwHeight=bfile.ReadInt32();
+		        ddsHeader.dwWidth=bfile.ReadInt32();
 		        ddsHeader.dwPitchOrLinearSize=bfile.ReadInt32();
 		        ddsHeader.dwDepth=bfile.ReadInt32();
 		        ddsHeader.dwMipMapCount=bfile.ReadInt32();

@@ -47,10 +47,10 @@ namespace AghView.Tests
         [Fact]
         public void FetchHeadersReadsTheEmbeddedDdsHeader()
         {
-            AghHeader header = Fetch(TestGame.Bytes(7, 8, 8, TestGame.Dds(8, 8, 0x41, "ABCD", 32, 0xFF0000, 0xFF00, 0xFF, 0x11), new byte[8]));
+            AghHeader header = Fetch(TestGame.Bytes(7, 8, 4, TestGame.Dds(8, 4, 0x41, "ABCD", 32, 0xFF0000, 0xFF00, 0xFF, 0x11), new byte[8]));
             PXFMT format = header.ddsHeader.ddpfPixelFormat;
             Assert.Equal(1, header.dwWithDDS);
-            Assert.Equal(new[] { 0x20534444, 124, 0x1007, 8, 8 }, new[] { header.ddsHeader.dwMagic, header.ddsHeader.dwSize, header.ddsHeader.dwFlags, header.ddsHeader.dwWidth, header.ddsHeader.dwHeight });
+            Assert.Equal(new[] { 0x20534444, 124, 0x1007, 8, 4 }, new[] { header.ddsHeader.dwMagic, header.ddsHeader.dwSize, header.ddsHeader.dwFlags, header.ddsHeader.dwWidth, header.ddsHeader.dwHeight });
             Assert.Equal(new[] { 32, 0x41, 32, 0xFF0000, 0xFF00, 0xFF, 0x11 }, new[] { format.dwSize, format.dwFlags, format.dwRGBBitCount, format.dwRBitMask, format.dwGBitMask, format.dwBBitMask, format.RGBAlphaBitMask });
             Assert.Equal("ABCD", Encoding.ASCII.GetString(format.dwFourCC));
             Assert.Equal(0x1000, header.ddsHeader.ddsCaps.dwCaps1);

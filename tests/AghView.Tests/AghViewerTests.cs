@@ -65,7 +65,7 @@ namespace AghView.Tests
             Assert.Equal(new[] { "quad.agh", "2", "2", "2", "32bpp", "", "8", "8", "8", "8", "", "" }, Row(viewer.Files, "quad.agh"));
             Assert.Equal(new[] { "plain.agh", "4", "2", "1", "16bpp", "", "5", "6", "5", "", "", "" }, Row(viewer.Files, "plain.agh"));
             viewer.SelectFolder("embedded");
-            Assert.Equal(new[] { "dxt.agh", "4", "4", "1", "24bpp", "DXT1", "8", "8", "8", "", "", "" }, Row(viewer.Files, "dxt.agh"));
+            Assert.Equal(new[] { "dxt.agh", "8", "4", "1", "24bpp", "DXT1", "8", "8", "8", "", "", "" }, Row(viewer.Files, "dxt.agh"));
         }
 
         [Fact]

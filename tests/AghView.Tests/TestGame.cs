@@ -32,8 +32,8 @@ namespace AghView.Tests
             File.WriteAllBytes(Path.Combine(textures, "colors", "quad.agh"), Bytes(7, 2, 2, null, Pixels(Red, Green, Blue, White), Pixels(0)));
             // 4x2 R5G6B5, all red.
             File.WriteAllBytes(Path.Combine(textures, "colors", "plain.agh"), Bytes(10, 4, 2, null, new byte[] { 0, 0xF8, 0, 0xF8, 0, 0xF8, 0, 0xF8, 0, 0xF8, 0, 0xF8, 0, 0xF8, 0, 0xF8 }));
-            // 4x4 DXT1 with its own DDS header: one block, all red.
-            File.WriteAllBytes(Path.Combine(textures, "embedded", "dxt.agh"), Bytes(13, 4, 4, Dds(4, 4, 0x4, "DXT1", 0, 0, 0, 0, 0), new byte[] { 0, 0xF8, 0, 0, 0, 0, 0, 0 }));
+            // 8x4 DXT1 with its own DDS header: two blocks, all red.
+            File.WriteAllBytes(Path.Combine(textures, "embedded", "dxt.agh"), Bytes(13, 8, 4, Dds(8, 4, 0x4, "DXT1", 0, 0, 0, 0, 0), new byte[] { 0, 0xF8, 0, 0, 0, 0, 0, 0, 0, 0xF8, 0, 0, 0, 0, 0, 0 }));
             // Its size table holds 4 pixels where the header says 64x64.
             File.WriteAllBytes(Path.Combine(textures, "damaged", "short.agh"), Bytes(7, 64, 64, null, Pixels(Red, Green, Blue, White)));
             File.WriteAllBytes(Path.Combine(textures, "damaged", "good.agh"), Bytes(7, 2, 2, null, Pixels(Red, Green, Blue, White)));
