@@ -932,8 +932,8 @@ public class AGHViewer : System.Windows.Forms.Form {
 			// The texture is converted to PNG through Direct3DX so that a regular System.Drawing
 			// image can be shown in the picture box.
 			this.pictureBox.Image = Image.FromStream(TextureLoader.SaveToStream(ImageFileFormat.Png,this.currentImage));
-			// Flipped display is the default because menuItem11 starts checked; the same
-			// RotateFlip undoes it when the option is toggled.
+			// Flipped display is the default because menuItem11 starts checked; toggling the
+			// option runs this handler again.
 			if (menuItem11.Checked) this.pictureBox.Image.RotateFlip(RotateFlipType.Rotate180FlipX);
 			if (menuItem19.Checked) {
 				if (this.pictureBox2.Image != null) this.pictureBox2.Image.Dispose();
@@ -1253,10 +1253,9 @@ public class AGHViewer : System.Windows.Forms.Form {
 		private void menuItem11_Click(object sender, System.EventArgs e)
 		{
 			this.menuItem11.Checked = !this.menuItem11.Checked;
-			if (this.pictureBox.Image != null) {
-				this.pictureBox.Image.RotateFlip(RotateFlipType.Rotate180FlipX);
-				this.pictureBox.Invalidate();
-			}
+			// The focused texture is shown again, flipped as checked on a fresh image: libgdiplus
+			// ignores a flip on a bitmap that has been drawn.
+			if (this.filesView.FocusedItem != null) this.filesView_IndexChanged(null,null);
 		}
 		private void menuItem13_Click(object sender, System.EventArgs e) {
 			this.defaultFormat = ImageFileFormat.Tga;

@@ -82,6 +82,7 @@ namespace AghView.Tests
             Assert.Equal("X", viewer.Status("statusBarAlpha"));
             Assert.Equal("2", viewer.Status("statusBarMipMaps"));
 
+            viewer.Picture.Refresh();
             viewer.Menu("menuItem11").PerformClick();
             Assert.False(viewer.Menu("menuItem11").Checked);
             Assert.Equal(Color.FromArgb(unchecked((int)TestGame.Red)), viewer.Pixel(0, 0));
