@@ -1035,12 +1035,16 @@ public class AGHViewer : System.Windows.Forms.Form {
 		private void menuItem2_Click(object sender, System.EventArgs e)
 		{
 			string TempPath = this.folderBrowserDialog1.SelectedPath;
-			this.folderBrowserDialog1.ShowDialog();
+			// A cancelled dialog keeps the folder it had (Mono empties it on Cancel).
+			if (this.folderBrowserDialog1.ShowDialog() != DialogResult.OK) this.folderBrowserDialog1.SelectedPath = TempPath;
 			// The tree is rebuilt only when the chosen folder changes; the chosen folder is taken
 			// as the game root, and resources\textures_agh is appended to it.
 			if (this.folderBrowserDialog1.SelectedPath != TempPath) {
-				this.HZPath = this.folderBrowserDialog1.SelectedPath;
+				// Removing the selected node selects another, which lists its folder: the tree and
+				// the list are emptied before HZPath changes.
 				this.textureFolderTree.Nodes.Clear();
+				this.filesView.Items.Clear();
+				this.HZPath = this.folderBrowserDialog1.SelectedPath;
 				TreeNode rootNode = new System.Windows.Forms.TreeNode();
 				this.PopulateTree(rootNode,this.HZPath + @"\resources\textures_agh");
 			}

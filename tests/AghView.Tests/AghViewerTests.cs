@@ -167,10 +167,14 @@ namespace AghView.Tests
         }
 
         [Fact]
-        public void ChangeRootBuildsTheTreeFromTheChosenFolderAlone()
+        public void ChangeRootBuildsTheTreeFromTheChosenFolderAloneAndCancelKeepsIt()
         {
-            FolderBrowserDialog dialog = viewer.Get<FolderBrowserDialog>("folderBrowserDialog1");
-            Viewer.AnswerDialogs(() => viewer.Menu("menuItem2").PerformClick(), open => dialog.SelectedPath = TestGame.OtherGame);
+            viewer.SelectFolder("colors");
+            Viewer.AnswerDialogs(() => viewer.Menu("menuItem2").PerformClick(), open => Viewer.ChooseFolder(open, TestGame.OtherGame));
+            Assert.Equal(new[] { "other" }, Texts(viewer.Tree.Nodes));
+            Assert.Empty(viewer.Files.Items);
+            Viewer.AnswerDialogs(() => viewer.Menu("menuItem2").PerformClick(), open => ((Button)open.CancelButton).PerformClick());
+            Assert.True(viewer.Form.Created);
             Assert.Equal(new[] { "other" }, Texts(viewer.Tree.Nodes));
         }
 

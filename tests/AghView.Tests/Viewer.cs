@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
@@ -71,6 +72,29 @@ namespace AghView.Tests
         public static void Raise(Control control, string onEvent)
         {
             typeof(Control).GetMethod(onEvent, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
+        }
+
+        /// <summary>
+        /// Chooses a folder in Mono's folder dialog as the user does, through its tree from
+        /// My Computer down, then presses OK.
+        /// </summary>
+        public static void ChooseFolder(Form dialog, string path)
+        {
+            TreeView tree = dialog.Controls.OfType<TreeView>().Single();
+            tree.Nodes[0].Expand();
+            TreeNode node = tree.Nodes[0].Nodes.Cast<TreeNode>().Single(child => child.Text == "My Computer");
+            while (RealPath(node) != path)
+            {
+                node.Expand();
+                node = node.Nodes.Cast<TreeNode>().First(child => (path + "/").StartsWith(RealPath(child).TrimEnd('/') + "/"));
+            }
+            tree.SelectedNode = node;
+            ((Button)dialog.AcceptButton).PerformClick();
+        }
+
+        static string RealPath(TreeNode node)
+        {
+            return (string)node.GetType().GetProperty("RealPath").GetValue(node);
         }
 
         public Color Pixel(int x, int y)
