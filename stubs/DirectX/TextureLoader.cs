@@ -70,8 +70,14 @@ namespace Microsoft.DirectX.Direct3D
                     throw new InvalidDataException("FourCC " + fourCC + " is not supported.");
                 if (available < (long)Math.Max(1, (texture.width + 3) / 4) * Math.Max(1, (texture.height + 3) / 4) * blockSize)
                     throw new InvalidDataException("The data is too short for the top level.");
-                stream.Seek(0, SeekOrigin.Begin);
-                using (Pfim.Dds image = Pfim.Dds.Create(stream, new Pfim.PfimConfig()))
+                // Pfim decodes as many levels as the header counts, and none where it counts 0, as a
+                // header without DDSD_MIPMAPCOUNT may: it is handed the top level alone.
+                BitConverter.GetBytes(1).CopyTo(header, 28);
+                MemoryStream top = new MemoryStream();
+                top.Write(header, 0, 128);
+                stream.CopyTo(top);
+                top.Seek(0, SeekOrigin.Begin);
+                using (Pfim.Dds image = Pfim.Dds.Create(top, new Pfim.PfimConfig()))
                 {
                     int bytesPerPixel = image.BitsPerPixel / 8;
                     for (int y = 0; y < texture.height; y++)

@@ -89,6 +89,15 @@ namespace AghView.Tests
         }
 
         [Fact]
+        public void SelectingATextureWithItsOwnDdsHeaderShowsItsTopLevelAtTheOuterSize()
+        {
+            viewer.SelectFolder("embedded");
+            viewer.SelectFiles("dxt.agh");
+            Assert.Equal(new Size(8, 4), viewer.Picture.Image.Size);
+            Assert.Equal(Color.FromArgb(255, 255, 0, 0), viewer.Pixel(7, 3));
+        }
+
+        [Fact]
         public void FitAndTileTurnEachOtherOffAndTheLayoutFollowsThePanel()
         {
             viewer.SelectFolder("colors");
