@@ -92,9 +92,9 @@ public class AGHViewer : System.Windows.Forms.Form {
 			this.MipLevel=0;
 			// The game folder is read from the default value of one of two registry keys, tried in
 			// order; if neither exists, HZPath stays null until Change Root is used.
-			this.HZKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\ArtifactEntertainment\Horizons\", true);
+			this.HZKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\ArtifactEntertainment\Horizons\");
 			if (this.HZKey == null)
-				this.HZKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\TulgaGames\Horizons\", true);
+				this.HZKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\TulgaGames\Horizons\");
 			if (this.HZKey != null) {
 				this.HZPath = this.HZKey.GetValue("").ToString();
 				// An empty-text node tells PopulateTree to add top-level folders straight to the
@@ -737,7 +737,7 @@ public class AGHViewer : System.Windows.Forms.Form {
 			foreach (FileInfo fi in di.GetFiles("*.agh")) {
 				// The file is opened only to read the headers, and the reader and stream are
 				// closed before the next file is opened.
-				FileStream fs = File.Open(fi.FullName,FileMode.OpenOrCreate);
+				FileStream fs = File.OpenRead(fi.FullName);
 				BinaryReader br = new BinaryReader(fs);
 				AghHeader headers = new AghHeader();
 				headers.FetchHeaders(br);
@@ -834,10 +834,11 @@ public class AGHViewer : System.Windows.Forms.Form {
 			}
 		}
 		private void filesView_IndexChanged(object sender, System.EventArgs e) {
-			// This handler needs both a selected tree node and a focused list item; it also fires
-			// when the selection is cleared.
+			// This handler needs both a selected tree node and a focused list item, and does nothing
+			// without them: it also fires when the selection is cleared.
+			if (this.textureFolderTree.SelectedNode == null || this.filesView.FocusedItem == null) return;
 			string path = this.HZPath + @"\resources\textures_agh\"+this.textureFolderTree.SelectedNode.FullPath.ToString()+@"\"+this.filesView.FocusedItem.Text;
-			FileStream fs = File.Open(path,FileMode.OpenOrCreate);
+			FileStream fs = File.OpenRead(path);
 			BinaryReader br = new BinaryReader(fs);
 			AghHeader headers = new AghHeader();
 			headers.FetchHeaders(br);
@@ -928,6 +929,8 @@ public class AGHViewer : System.Windows.Forms.Form {
 			}
 			br.Close();
 			fs.Close();
+			// Nothing is shown when no texture has loaded yet.
+			if (this.currentImage == null) return;
 			if (this.pictureBox.Image != null) this.pictureBox.Image.Dispose();
 			// The texture is converted to PNG through Direct3DX so that a regular System.Drawing
 			// image can be shown in the picture box.
@@ -957,7 +960,7 @@ public class AGHViewer : System.Windows.Forms.Form {
 		private void filesView_DoubleClick(object sender, EventArgs e) {
 			// The saved file name is the .agh name with the format name appended, and it is
 			// written relative to the current working directory.
-			TextureLoader.Save(this.filesView.FocusedItem.SubItems[0].Text+"."+defaultFormat.ToString(),defaultFormat,this.currentImage);
+			if (this.currentImage != null) TextureLoader.Save(this.filesView.FocusedItem.SubItems[0].Text+"."+defaultFormat.ToString(),defaultFormat,this.currentImage);
 		}
 		public bool InitializeGraphics()
 		{
@@ -1051,8 +1054,9 @@ public class AGHViewer : System.Windows.Forms.Form {
 		}
 		
 		private void customSave(string fileName, ImageFileFormat Format) {
+			if (this.textureFolderTree.SelectedNode == null) return;
 			string path = this.HZPath + @"\resources\textures_agh\"+this.textureFolderTree.SelectedNode.FullPath.ToString()+@"\"+fileName;
-			FileStream fs = File.Open(path,FileMode.OpenOrCreate);
+			FileStream fs = File.OpenRead(path);
 			BinaryReader br = new BinaryReader(fs);
 			AghHeader headers = new AghHeader();
 			headers.FetchHeaders(br);
@@ -1113,15 +1117,14 @@ public class AGHViewer : System.Windows.Forms.Form {
 						break;
 				}
 				// Each selected file is decoded again from disk instead of reusing the preview, so
-				// a save never depends on which item is being shown.
+				// a save never depends on which item is being shown, and the preview is left as it is.
 				this.D3Device.SetTransform(TransformType.Texture0,new Matrix());
-				this.currentImage = TextureLoader.FromStream(this.D3Device,ms);
+				Microsoft.DirectX.Direct3D.Texture texture = TextureLoader.FromStream(this.D3Device,ms);
 				ms.Close();
 				data = null;
 				// Output goes to the working directory as the source name plus the format name,
 				// for example a.agh.Png.
-				TextureLoader.Save(fileName+"."+Format.ToString(),Format,this.currentImage);
-				if (menuItem11.Checked) this.pictureBox.Image.RotateFlip(RotateFlipType.Rotate180FlipX);
+				TextureLoader.Save(fileName+"."+Format.ToString(),Format,texture);
 			}
 			catch (InvalidDataException idt)  {
 				MessageBox.Show(idt.Message+idt.StackTrace);
@@ -1195,8 +1198,8 @@ public class AGHViewer : System.Windows.Forms.Form {
 				}
 				// The image is centred inside the 4-pixel margin, so each side gets half of the
 				// space left over.
-				pictureBox.Left = (this.ImagePanel.Width-pictureBox.Width-4)/2;
-				pictureBox.Top = (this.ImagePanel.Height-pictureBox.Height-4)/2;
+				pictureBox.Left = (this.ImagePanel.Width-pictureBox.Width)/2;
+				pictureBox.Top = (this.ImagePanel.Height-pictureBox.Height)/2;
 			}
 			else {
 				this.pictureBox.Width = this.ImagePanel.Width-4;

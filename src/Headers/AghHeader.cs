@@ -162,7 +162,8 @@ namespace Headers
         		
 		        if(dwTextureType>4)
 		        {
-			        ddsHeader.ddpfPixelFormat.dwFlags=ddsHeader.ddpfPixelFormat.DDPF_RGB;
+			        // The compressed types 13 to 16 are described by their four-character code.
+			        ddsHeader.ddpfPixelFormat.dwFlags=(dwTextureType>=13 && dwTextureType<=16) ? ddsHeader.ddpfPixelFormat.DDPF_FOURCC : ddsHeader.ddpfPixelFormat.DDPF_RGB;
 			        if(getAlphaBits(dwTextureType)>0)
 				        ddsHeader.ddpfPixelFormat.dwFlags |= ddsHeader.ddpfPixelFormat.DDPF_ALPHAPIXELS;
 		        }
@@ -188,9 +189,8 @@ namespace Headers
 
                 if (getLuminosityBits(dwTextureType) > 0)
                 {
-                    // This is not a bit mask made from the bit count: 8 luminance bits give 8*32-1
-                    // = 255, but 4 bits give 127.
-                    ddsHeader.ddpfPixelFormat.dwRBitMask = (getLuminosityBits(dwTextureType) * 32) - 1;
+                    // Luminance takes the low bits: 8 bits give 0xFF, 4 bits give 0x0F.
+                    ddsHeader.ddpfPixelFormat.dwRBitMask = ((int)(System.Math.Pow(2, getLuminosityBits(dwTextureType)) - 1));
                     // For luminance types red bits are 0, so the alpha mask starts after the alpha
                     // width itself; e.g. type 3 gives 0xFF << 8 = 0xFF00.
                     ddsHeader.ddpfPixelFormat.RGBAlphaBitMask = ((int)(System.Math.Pow(2, getAlphaBits(dwTextureType)) - 1)) << (getRedBits(dwTextureType) + getAlphaBits(dwTextureType));
@@ -272,7 +272,7 @@ namespace Headers
 	        case 6:
 		        ddsHeader.ddpfPixelFormat.dwFourCC[0]=0;break;
 	        case 7:
-                ddsHeader.ddpfPixelFormat.dwFourCC[0] = 32; break;
+                ddsHeader.ddpfPixelFormat.dwFourCC[0] = 21; break;
 	        case 8:
 		        ddsHeader.ddpfPixelFormat.dwFourCC[0]=0;break;
 	        case 9:

@@ -26,6 +26,10 @@ namespace AghView.Tests
         [InlineData(8, 0x1007, 0, 0x41, 0x7C00, 0x3E0, 0x1F, 0x8000, 0x401008)]
         // Luminance with alpha: the alpha flag is set again over the luminance flag.
         [InlineData(3, 0x1007, 0, 0x20001, 0xFF, 0, 0, 0xFF00, 0x1002)]
+        // Four bits of luminance below four of alpha.
+        [InlineData(2, 0x1007, 0, 0x20001, 0xF, 0, 0, 0xF0, 0x1002)]
+        // A compressed type is described by its FourCC.
+        [InlineData(13, 0x100F, 12, 0x4, 0xFF0000, 0xFF00, 0xFF, 0, 0x401008)]
         // Alpha alone.
         [InlineData(1, 0x1007, 0, 0x1, 0, 0, 0, 0xFF, 0x1002)]
         // A stored type of 0x10000 is read as type 0, luminance alone.

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -47,6 +48,30 @@ namespace AghView.Tests
         {
             Assert.True(viewer.Form.Visible);
             Assert.Equal(new[] { "colors", "damaged", "embedded" }, Texts(viewer.Tree.Nodes));
+        }
+
+        [Fact]
+        public void WithoutTheGameKeyThePlaceholderRowsDoNothing()
+        {
+            viewer.Dispose();
+            Registry.LocalMachine.DeleteSubKeyTree(TestGame.Key);
+            try
+            {
+                using (Viewer keyless = new Viewer())
+                {
+                    Assert.Empty(keyless.Tree.Nodes);
+                    keyless.SelectFiles("very_very_long_file_name_can_go_here.agh");
+                    Viewer.Raise(keyless.Files, "OnDoubleClick");
+                    keyless.Menu("menuItem4").PerformClick();
+                    Assert.Null(keyless.Picture.Image);
+                    Assert.Empty(Directory.GetFiles(output));
+                }
+            }
+            finally
+            {
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(TestGame.Key))
+                    key.SetValue("", TestGame.Game);
+            }
         }
 
         [Fact]
@@ -109,7 +134,7 @@ namespace AghView.Tests
             Application.DoEvents();
             int side = viewer.ImagePanel.Height - 4;
             Assert.Equal(new Size(side, side), viewer.Picture.Size);
-            Assert.Equal((viewer.ImagePanel.Width - side - 4) / 2, viewer.Picture.Left);
+            Assert.Equal((viewer.ImagePanel.Width - side) / 2, viewer.Picture.Left);
 
             viewer.Menu("menuItem19").PerformClick();
             Assert.False(viewer.Menu("menuItem8").Checked);
@@ -140,6 +165,8 @@ namespace AghView.Tests
             viewer.Menu("menuItem4").PerformClick();
             using (Image saved = Image.FromFile("quad.agh.Bmp"))
                 Assert.Equal(new Size(2, 2), saved.Size);
+            // The flipped preview stays as it was.
+            Assert.Equal(Color.FromArgb(unchecked((int)TestGame.Blue)), viewer.Pixel(0, 0));
         }
 
         [Fact]
@@ -173,6 +200,10 @@ namespace AghView.Tests
                 Assert.Equal(new Size(4, 2), plain.Size);
                 Assert.Equal(Color.FromArgb(unchecked((int)TestGame.Red)), plain.GetPixel(3, 1));
             }
+            // The layout still follows the focused quad.agh, not the last file saved.
+            viewer.Form.Height += 100;
+            Application.DoEvents();
+            Assert.Equal(new Size(2, 2), viewer.Picture.Size);
         }
 
         [Fact]
@@ -211,7 +242,6 @@ namespace AghView.Tests
         public void ADamagedTextureEndsInTheViewersMessageNotACrash()
         {
             viewer.SelectFolder("damaged");
-            viewer.SelectFiles("good.agh");
             string message = null;
             Viewer.AnswerDialogs(() => viewer.SelectFiles("short.agh"), open => message = (string)open.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(open));
             Assert.StartsWith("The data is too short for the top level.", message);

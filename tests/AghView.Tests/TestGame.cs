@@ -15,13 +15,15 @@ namespace AghView.Tests
         public static readonly string Game = Path.Combine(Root, "game");
         public static readonly string OtherGame = Path.Combine(Root, "other-game");
 
+        // Named as the viewer names it: Mono keeps a key opened under another spelling after a delete.
+        public const string Key = @"Software\ArtifactEntertainment\Horizons\";
         public const uint Red = 0xFFFF0000, Green = 0xFF00FF00, Blue = 0xFF0000FF, White = 0xFFFFFFFF;
 
         static TestGame()
         {
             // Mono keeps HKEY_LOCAL_MACHINE in this folder; it is read when the registry is first used.
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\ArtifactEntertainment\Horizons"))
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(Key))
                 key.SetValue("", Game);
             string textures = Path.Combine(Game, "resources", "textures_agh");
             Directory.CreateDirectory(Path.Combine(textures, "colors", "shades"));
@@ -36,7 +38,6 @@ namespace AghView.Tests
             File.WriteAllBytes(Path.Combine(textures, "embedded", "dxt.agh"), Bytes(13, 8, 4, Dds(8, 4, 0x4, "DXT1", 0, 0, 0, 0, 0), new byte[] { 0, 0xF8, 0, 0, 0, 0, 0, 0, 0, 0xF8, 0, 0, 0, 0, 0, 0 }));
             // Its size table holds 4 pixels where the header says 64x64.
             File.WriteAllBytes(Path.Combine(textures, "damaged", "short.agh"), Bytes(7, 64, 64, null, Pixels(Red, Green, Blue, White)));
-            File.WriteAllBytes(Path.Combine(textures, "damaged", "good.agh"), Bytes(7, 2, 2, null, Pixels(Red, Green, Blue, White)));
         }
 
         /// <summary>
