@@ -169,17 +169,15 @@ namespace Headers
 		        }
 		        else
 		        {
-			        // Adding 1 sets DDPF_ALPHAPIXELS, since that flag is 0x1 and dwFlags is still
-			        // 0 here.
 			        if(getAlphaBits(dwTextureType)>0)
-				        ddsHeader.ddpfPixelFormat.dwFlags+=1;
+				        ddsHeader.ddpfPixelFormat.dwFlags |= ddsHeader.ddpfPixelFormat.DDPF_ALPHAPIXELS;
 			        if(getLuminosityBits(dwTextureType)>0)
 			        {
                         // This assignment replaces the flags set just above, so the alpha bit has
-                        // to be added again afterwards.
+                        // to be set again afterwards.
                         ddsHeader.ddpfPixelFormat.dwFlags = ddsHeader.ddpfPixelFormat.DDPF_LUMPIXELS;
 				        if(getAlphaBits(dwTextureType)>0)
-					        ddsHeader.ddpfPixelFormat.dwFlags+=1;
+					        ddsHeader.ddpfPixelFormat.dwFlags |= ddsHeader.ddpfPixelFormat.DDPF_ALPHAPIXELS;
 			        }
 		        }
 
@@ -579,9 +577,9 @@ namespace Headers
 	        // smaller levels are stored before larger ones; e.g. 4 levels, mipLevel 1: 128 +
 	        // size[2] + size[3] + 4.
 	        offset=128*(dwWithDDS+1);
-	        for(int e=(int)mipLevel+1;e<dwMipMapCount;e++)
+	        for(int level=(int)mipLevel+1;level<dwMipMapCount;level++)
 	        {
-		        offset=offset+dwMipMapSize[e];
+		        offset=offset+dwMipMapSize[level];
 	        }
 	        // The extra 4 bytes are added on top of the header and the later levels' sizes; moving
 	        // this changes every offset the viewer reads.
