@@ -7,7 +7,6 @@ using System.Threading;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using Microsoft.Win32;
-using AghView;
 using Headers;
 
 namespace AghView {
@@ -744,7 +743,6 @@ public class AGHViewer : System.Windows.Forms.Form {
 				br.Close();
 				fs.Close();
 				ListViewItem fileEntry = new ListViewItem();
-				int numItems = fileEntry.SubItems.Count;
 				fileEntry.SubItems[0].Text = fi.Name;
 				// When an embedded DDS header is present, its dimensions are shown; otherwise the
 				// outer header's are used.
@@ -787,10 +785,9 @@ public class AGHViewer : System.Windows.Forms.Form {
 			foreach (DirectoryInfo diTemp in di.GetDirectories()) {
 				TreeNode tn = new TreeNode();
 				tn.Text = diTemp.Name;
-				DirectoryInfo ditemp = new DirectoryInfo(Path+"\\"+tn.Text);
 				// Folders that have subfolders get one empty child node so the tree shows an
 				// expand mark; the real children are filled in by BeforeExpand.
-				if (ditemp.GetDirectories().Length > 0) {
+				if (diTemp.GetDirectories().Length > 0) {
 					tn.ImageIndex = 1;
 					tn.SelectedImageIndex = 0;
 					tn.Nodes.Add("");
@@ -837,7 +834,7 @@ public class AGHViewer : System.Windows.Forms.Form {
 			// This handler needs both a selected tree node and a focused list item, and does nothing
 			// without them: it also fires when the selection is cleared.
 			if (this.textureFolderTree.SelectedNode == null || this.filesView.FocusedItem == null) return;
-			string path = this.HZPath + @"\resources\textures_agh\"+this.textureFolderTree.SelectedNode.FullPath.ToString()+@"\"+this.filesView.FocusedItem.Text;
+			string path = this.HZPath + @"\resources\textures_agh\"+this.textureFolderTree.SelectedNode.FullPath+@"\"+this.filesView.FocusedItem.Text;
 			FileStream fs = File.OpenRead(path);
 			BinaryReader br = new BinaryReader(fs);
 			AghHeader headers = new AghHeader();
@@ -845,16 +842,13 @@ public class AGHViewer : System.Windows.Forms.Form {
 			// The stored mip size is reduced by 8 bytes before reading, so only size-8 bytes of
 			// pixel data follow the offset; the mip level used is always MipLevel, which stays 0
 			// here.
-			int size = Convert.ToInt32(headers.dwMipMapSize[this.MipLevel]-8);
-			Format format = headers.getFormat(headers.dwTextureType);
+			int size = headers.dwMipMapSize[this.MipLevel]-8;
 			MemoryStream ms = new MemoryStream();
 			BinaryWriter bw = new BinaryWriter(ms);
 			// Pixel data for the chosen mip level starts at the offset AghHeader reports, so the
 			// header has to be fetched before this seek.
 			fs.Seek(headers.getOffset(this.MipLevel),SeekOrigin.Begin);
-			byte[] data = new byte[size];
-			data = br.ReadBytes(size);
-			byte[] headerData = new byte[128];
+			byte[] data = br.ReadBytes(size);
 			try {
 				// Direct3DX only loads a complete DDS image, so a 128-byte DDS header is put in
 				// front of the raw pixel data, either rebuilt from the parsed fields (0) or copied
@@ -899,7 +893,7 @@ public class AGHViewer : System.Windows.Forms.Form {
 						// When the file carries its own DDS header, it sits at byte 128 of the
 						// file and is copied as it is.
 						fs.Seek(128,SeekOrigin.Begin);
-						headerData = br.ReadBytes(128);
+						byte[] headerData = br.ReadBytes(128);
 						ms.Write(headerData,0,128);
 						ms.Write(data,0,size);
 						// Bytes 12 and 16 of a DDS header hold height and width, and they are
@@ -1055,19 +1049,16 @@ public class AGHViewer : System.Windows.Forms.Form {
 		
 		private void customSave(string fileName, ImageFileFormat Format) {
 			if (this.textureFolderTree.SelectedNode == null) return;
-			string path = this.HZPath + @"\resources\textures_agh\"+this.textureFolderTree.SelectedNode.FullPath.ToString()+@"\"+fileName;
+			string path = this.HZPath + @"\resources\textures_agh\"+this.textureFolderTree.SelectedNode.FullPath+@"\"+fileName;
 			FileStream fs = File.OpenRead(path);
 			BinaryReader br = new BinaryReader(fs);
 			AghHeader headers = new AghHeader();
 			headers.FetchHeaders(br);
-			int size = Convert.ToInt32(headers.dwMipMapSize[this.MipLevel]-8);
-			Microsoft.DirectX.Direct3D.Format format = headers.getFormat(headers.dwTextureType);
+			int size = headers.dwMipMapSize[this.MipLevel]-8;
 			MemoryStream ms = new MemoryStream();
 			BinaryWriter bw = new BinaryWriter(ms);
 			fs.Seek(headers.getOffset(this.MipLevel),SeekOrigin.Begin);
-			byte[] data = new byte[size];
-			data = br.ReadBytes(size);
-			byte[] headerData = new byte[128];
+			byte[] data = br.ReadBytes(size);
 			try {
 				switch (headers.dwWithDDS) {
 					case 0:
@@ -1104,7 +1095,7 @@ public class AGHViewer : System.Windows.Forms.Form {
 						ms.Seek(0,SeekOrigin.Begin);
 						
 						fs.Seek(128,SeekOrigin.Begin);
-						headerData = br.ReadBytes(128);
+						byte[] headerData = br.ReadBytes(128);
 						ms.Write(headerData,0,128);
 						ms.Write(data,0,size);
 						ms.Seek(12,SeekOrigin.Begin);
@@ -1177,18 +1168,18 @@ public class AGHViewer : System.Windows.Forms.Form {
 					// afterward, so neither side ever exceeds the panel less its margin.
 					if (this.currentImage.GetLevelDescription(0).Height > this.ImagePanel.Height-4) {
 						this.pictureBox.Height = this.ImagePanel.Height-4;
-						this.pictureBox.Width = (int)(this.currentImage.GetLevelDescription(0).Width * ((double)(this.ImagePanel.Height-4)/(double)this.currentImage.GetLevelDescription(0).Height));
+						this.pictureBox.Width = (int)(this.currentImage.GetLevelDescription(0).Width * ((double)(this.ImagePanel.Height-4)/this.currentImage.GetLevelDescription(0).Height));
 						if (this.pictureBox.Width > this.ImagePanel.Width-4) {
 							this.pictureBox.Width = this.ImagePanel.Width-4;
-							this.pictureBox.Height = (int)(this.currentImage.GetLevelDescription(0).Height * ((double)(this.ImagePanel.Width-4)/(double)this.currentImage.GetLevelDescription(0).Width));
+							this.pictureBox.Height = (int)(this.currentImage.GetLevelDescription(0).Height * ((double)(this.ImagePanel.Width-4)/this.currentImage.GetLevelDescription(0).Width));
 						}
 					}
 					else {
 						this.pictureBox.Width = this.ImagePanel.Width-4;
-						this.pictureBox.Height = (int)(this.currentImage.GetLevelDescription(0).Height * ((double)(this.ImagePanel.Width-4)/(double)this.currentImage.GetLevelDescription(0).Width));
+						this.pictureBox.Height = (int)(this.currentImage.GetLevelDescription(0).Height * ((double)(this.ImagePanel.Width-4)/this.currentImage.GetLevelDescription(0).Width));
 						if (this.pictureBox.Height > this.ImagePanel.Height-4) {
 							this.pictureBox.Height = this.ImagePanel.Height-4;
-							this.pictureBox.Width = (int)(this.currentImage.GetLevelDescription(0).Width * ((double)(this.ImagePanel.Height-4)/(double)this.currentImage.GetLevelDescription(0).Height));
+							this.pictureBox.Width = (int)(this.currentImage.GetLevelDescription(0).Width * ((double)(this.ImagePanel.Height-4)/this.currentImage.GetLevelDescription(0).Height));
 						}
 					}
 				}
@@ -1236,7 +1227,7 @@ public class AGHViewer : System.Windows.Forms.Form {
 		/// size.
 		/// </summary>
 		private void updateStatusBar(AghHeader header) {
-			this.statusBarFile.Text = this.HZPath + @"\resources\textures_agh\"+this.textureFolderTree.SelectedNode.FullPath.ToString()+@"\"+this.filesView.FocusedItem.Text;
+			this.statusBarFile.Text = this.HZPath + @"\resources\textures_agh\"+this.textureFolderTree.SelectedNode.FullPath+@"\"+this.filesView.FocusedItem.Text;
 			this.statusBarDDS.Text = (char)header.ddsHeader.ddpfPixelFormat.dwFourCC[0]+""+(char)header.ddsHeader.ddpfPixelFormat.dwFourCC[1]+""+(char)header.ddsHeader.ddpfPixelFormat.dwFourCC[2]+""+(char)header.ddsHeader.ddpfPixelFormat.dwFourCC[3];
 			this.statusBarDepth.Text = header.getDepth(header.dwTextureType).ToString();
 			this.statusBarDim.Text = header.dwWidth.ToString()+@"x"+header.dwHeight.ToString();
